@@ -26,11 +26,16 @@ public class ConvertorTests
 		return new MemoryStream(Encoding.UTF8.GetBytes(text));
 	}
 
-	static string Output(Convertor convertor)
+	static byte[] Bytes(Convertor convertor)
 	{
 		MemoryStream stream = new MemoryStream();
 		convertor.StoreTo(stream);
-		return new StreamReader(new MemoryStream(stream.ToArray())).ReadToEnd();
+		return stream.ToArray();
+	}
+
+	static string Output(Convertor convertor)
+	{
+		return new StreamReader(new MemoryStream(Bytes(convertor))).ReadToEnd();
 	}
 
 	[Fact]
@@ -117,9 +122,7 @@ public class ConvertorTests
 
 	static void ConvertInDomain()
 	{
-		MemoryStream stream = new MemoryStream();
-		new CsvConvertor(Xml(Document)).StoreTo(stream);
-		AppDomain.CurrentDomain.SetData("output", stream.ToArray());
+		AppDomain.CurrentDomain.SetData("output", Bytes(new CsvConvertor(Xml(Document))));
 	}
 
 	[Fact]
