@@ -119,7 +119,8 @@ namespace Agilent.B1500.Conversion
 
 				// The environment override wins over the encoding in xsl:output; with no override
 				// the writer uses the style sheet's own encoding, which is UTF-8 for CsvConvertor.
-				using (StreamWriter writer = new StreamWriter(stream, xslOutputEncoding == null ? xslt.OutputSettings.Encoding : xslOutputEncoding))
+				// The writer leaves the caller's stream open.
+				using (StreamWriter writer = new StreamWriter(stream, xslOutputEncoding == null ? xslt.OutputSettings.Encoding : xslOutputEncoding, 1024, true))
 				{
 					xslt.Transform(document, parameters, writer);
 				}

@@ -30,7 +30,9 @@ public class ConvertorTests
 	{
 		MemoryStream stream = new MemoryStream();
 		convertor.StoreTo(stream);
-		return stream.ToArray();
+		// StoreTo leaves the caller's stream open, so it is read back from the start.
+		stream.Position = 0;
+		return new BinaryReader(stream).ReadBytes((int)stream.Length);
 	}
 
 	static string Output(Convertor convertor)
