@@ -10,8 +10,8 @@ namespace Agilent.B1500.Conversion
 		/// Subclasses supply a fixed style sheet stream; construction errors are the same as for
 		/// Convertor.
 		/// </summary>
-		protected SpecializedConvertor(Stream styleSheettStream, Stream documentStream)
-			: base(styleSheettStream, documentStream)
+		protected SpecializedConvertor(Stream stylesheetStream, Stream documentStream)
+			: base(stylesheetStream, documentStream)
 		{
 		}
 	}
