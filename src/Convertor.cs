@@ -358,10 +358,10 @@ namespace Agilent.B1500.Conversion
 		{
 			// The encoding is read once per process, so a later change to STA_XSL_OUTPUT_ENCODING
 			// has no effect.
-			xslOutputEncoding = PredicateXslOutputEncoding();
+			xslOutputEncoding = ReadXslOutputEncoding();
 		}
 
-		private static Encoding PredicateXslOutputEncoding()
+		private static Encoding ReadXslOutputEncoding()
 		{
 			try
 			{
