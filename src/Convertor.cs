@@ -33,7 +33,7 @@ namespace Agilent.B1500.Conversion
 				// The resolver limits what xsl:import and xsl:include may reach to what this
 				// assembly's evidence permits.
 				Evidence stylesheetEvidence = this.GetType().Assembly.Evidence;
-				XmlSecureResolver resolver = new XmlSecureResolver(new System.Xml.XmlUrlResolver(), stylesheetEvidence);
+				XmlSecureResolver resolver = new XmlSecureResolver(new XmlUrlResolver(), stylesheetEvidence);
 				
 				xslt = new XslCompiledTransform();
 				// Passing null settings keeps the XsltSettings defaults, so the document()
@@ -210,7 +210,7 @@ namespace Agilent.B1500.Conversion
 					while (vectors.MoveNext())
 					{
 						iteratorVector[iteratorIndex] = select(vectors.Current, datapath);
-						maxRecord = System.Math.Max(maxRecord, iteratorVector[iteratorIndex].Count);
+						maxRecord = Math.Max(maxRecord, iteratorVector[iteratorIndex].Count);
 						iteratorIndex++;
 					}
 
@@ -247,7 +247,7 @@ namespace Agilent.B1500.Conversion
 			{
 				// Binds the sta prefix so the caller's path can use sta-qualified names matching
 				// the source document.
-				System.Xml.XmlNamespaceManager namespaceManager = new System.Xml.XmlNamespaceManager(nav.NameTable);
+				XmlNamespaceManager namespaceManager = new XmlNamespaceManager(nav.NameTable);
 				
 				namespaceManager.AddNamespace(nameSpacePrefix, nameSpaceUri);
 
