@@ -261,7 +261,6 @@ namespace Agilent.B1500.Conversion
 
 			private XPathNodeIterator createIterator(Table table)
 			{
-				XPathNodeIterator result = null;
 				// The table is serialized and reparsed because an XSLT extension function must
 				// hand back a node set; the style sheet then walks Rows/Columns/Column under the
 				// returned Table element.
@@ -279,10 +278,8 @@ namespace Agilent.B1500.Conversion
 
 					// The nodes live in the in-memory XPathDocument, so the iterator stays valid
 					// after the stream is disposed.
-					result = nav.Select("//Table");
+					return nav.Select("//Table");
 				}
-
-				return result;
 			}
 
 			/// <summary>An internal class used for serialization.</summary>
